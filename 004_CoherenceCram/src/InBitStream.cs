@@ -1,0 +1,94 @@
+using System;
+using System.Runtime.CompilerServices;
+using Coherence.Log;
+using Coherence.Brook;
+using System.Diagnostics;
+using System.Numerics;
+using Quaternion = System.Numerics.Quaternion;
+
+namespace Coherence.Cram
+{
+    public partial class InBitStream
+    {
+        public double ReadDouble()
+        {
+            // The 53-bit field holds the value scaled by 2^53; multiplying by 2^-53 undoes the
+            // scale in WriteDouble. For example, a field of 2^52 reads back as 0.5.
+            double scaledValue = ReadInt(53);
+            double unscaledValue = scaledValue * 1.1102230246251565E-16;
+            return unscaledValue;
+        }
+
+        public float ReadFloat(in FloatMeta meta)
+        {
+            // The scaleRangeEncoding flag must match the one the writer used, since the two
+            // half-readers decode different layouts.
+            var unrounded = scaleRangeEncoding ? HalfReadFloatSimple(meta) : HalfReadFloat(meta);
+
+            // The step between representable values is 1 / precision.
+            var multiple = 1f / meta.precision;
+            // Half of the connection's default precision is added before flooring, so a value just
+            // below a step boundary lands on that step instead of the one under it.
+            var rounded = (int)MathF.Floor((unrounded + (meta.connectionDefaultPrecision * 0.5f)) / multiple) * multiple;
+
+            // The clamp keeps the result inside [min, max] even when rounding steps past a bound.
+            var result = Math.Clamp(rounded, meta.min, meta.max);
+            return result;
+        }
+
+        /// <summary>
+        /// C# evaluates arguments left to right, so components are read in X, Y, Z, W order,
+        /// matching the writer.
+        /// </summary>
+        public Vector2 ReadVector2(in FloatMeta meta) => new Vector2(ReadFloat(meta), ReadFloat(meta));
+        public Vector3 ReadVector3(in FloatMeta meta) => new Vector3(ReadFloat(meta), ReadFloat(meta), ReadFloat(meta));
+        public Vector4 ReadVector4(in FloatMeta meta) => new Vector4(ReadFloat(meta), ReadFloat(meta), ReadFloat(meta)
+            , ReadFloat(meta));
+
+        public Quaternion ReadQuaternion(int bitsPerComponent)
+        {
+            // Stackalloc keeps this hot path free of heap allocations.
+            Span<float> quaterion = stackalloc float[4];
+            Debug.Assert(bitsPerComponent is >= 0 and <= 9);
+
+            Span<int> values = stackalloc int[4];
+            const float inverseQuatScale = 1.0F / 1024F;
+            var mask = (1 << bitsPerComponent) - 1;
+            // Layout from the low bits up: a 2-bit index of the largest component, then the packed
+            // components, each bitsPerComponent wide.
+            var bitBuffer = ReadInt(2 + bitsPerComponent * 3);
+            var indexOfLargest = bitBuffer & 3;
+            bitBuffer = bitBuffer >> 2;
+            values[0] = bitBuffer & mask;
+            bitBuffer = bitBuffer >> bitsPerComponent;
+            values[1] = bitBuffer & mask;
+            bitBuffer = bitBuffer >> bitsPerComponent;
+            values[2] = bitBuffer & mask;
+            bitBuffer = bitBuffer >> bitsPerComponent;
+            values[3] = bitBuffer & mask;
+            values[0] -= 512;
+            values[1] -= 512;
+            values[2] -= 512;
+            values[3] -= 512;
+            var sum = values[0] * values[0] * 0.5F + values[1] * values[1] * 0.5F + values[2] * values[2] * 0.5F + values[3] * values[3] * 0.5F;
+            // The omitted largest component is rebuilt from the unit-length rule.
+            var value5 = MathF.Sqrt(1.0F - sum);
+
+            quaterion[indexOfLargest] = value5;
+            var quaternionIndex = 0;
+
+            // The decoded values fill the three slots other than indexOfLargest, in ascending slot
+            // order.
+            for (var currentComponent = 0; currentComponent < 4; ++currentComponent)
+            {
+                if (currentComponent == indexOfLargest)
+                    continue;
+
+                quaterion[currentComponent] = inverseQuatScale * values[quaternionIndex];
+                ++quaternionIndex;
+            }
+
+            return new Quaternion(quaterion[0], quaterion[1], quaterion[2], quaterion[3]);
+        }
+    }
+}

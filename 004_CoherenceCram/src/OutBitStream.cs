@@ -1,0 +1,98 @@
+using Quaternion = System.Numerics.Quaternion;
+using System;
+using Coherence.Log;
+using System.Runtime.CompilerServices;
+using Coherence.Brook;
+using System.Diagnostics;
+using System.Numerics;
+
+namespace Coherence.Cram
+{
+    public partial class OutBitStream
+    {
+        public void WriteDouble(double value)
+        {
+            // lossless scale from double to int53
+            double scaledValue = value * 9007199254740992.0;
+            // The cast expects the scaled value to be non-negative and below 2^64.
+            UInt64 uscaledValue = (UInt64)scaledValue;
+            WriteInt(uscaledValue, 53);
+        }
+
+        public void WriteFloat(float value, in FloatMeta meta)
+        {
+            // Round to the nearest precision step before clamping. For example, with precision
+            // 0.01, 1.234 becomes 123.4, rounds to 123, and gives 1.23.
+            var rounded = (int)MathF.Round(value / meta.precision) * meta.precision;
+            var clamped = Math.Clamp(rounded, meta.min, meta.max);
+
+            // The choice of encoding must match the reader's scaleRangeEncoding, or the bits are
+            // misread.
+            if (scaleRangeEncoding)
+                HalfWriteFloatSimple(clamped, meta);
+            else
+                HalfWriteFloat(clamped, meta);
+        }
+
+        public void WriteVector2(in Vector2 v, in FloatMeta meta)
+        {
+            WriteFloat(v.X, meta);
+            WriteFloat(v.Y, meta);
+        }
+
+        public void WriteVector3(in Vector3 v, in FloatMeta meta)
+        {
+            WriteFloat(v.X, meta);
+            WriteFloat(v.Y, meta);
+            WriteFloat(v.Z, meta);
+        }
+
+        public void WriteVector4(in Vector4 v, in FloatMeta meta)
+        {
+            WriteFloat(v.X, meta);
+            WriteFloat(v.Y, meta);
+            WriteFloat(v.Z, meta);
+            WriteFloat(v.W, meta);
+        }
+
+        public void WriteQuaternion(in Quaternion q, int bitsPerComponent)
+        {
+            {
+                Debug.Assert(bitsPerComponent is >= 0 and <= 9);
+
+                var abs = new float[] { MathF.Abs(q.X), MathF.Abs(q.Y), MathF.Abs(q.Z), MathF.Abs(q.W) };
+                var indexOfLargest = 0;
+                var valueOfLargest = 0f;
+
+                for (var i = 0; i < 4; ++i)
+                {
+                    // The strict comparison keeps the earliest index when magnitudes tie.
+                    if (abs[i] <= valueOfLargest) continue;
+                    indexOfLargest = i;
+                    valueOfLargest = abs[i];
+                }
+
+                // A largest magnitude of about sqrt(0.5) writes an all-zero field of the same
+                // width.
+                if (valueOfLargest is >= 0.707f and <= 0.708f)
+                {
+                    WriteBits(0, 1 + 2 + bitsPerComponent * 3);
+                    return;
+                }
+
+                var components = new float[] { q.X, q.Y, q.Z, q.W };
+                // q and -q are the same rotation, so the sign is flipped to make the largest
+                // component positive. Its square root can then be recovered on read.
+                var signed = components[indexOfLargest] < 0 ? -q : q;
+                var valueABCD = new float[] { signed.X, signed.Y, signed.Z, signed.W };
+
+                // The non-largest components have magnitude at most sqrt(0.5), so this scale maps
+                // them to about ±724 before the +512 offset.
+                var quatScale = 1024f * MathF.Sqrt(0.5f);
+                var idx = 0;
+                WriteBits(((ulong)indexOfLargest & 3) | ((ulong)((long)Math.Floor((valueABCD[idx++] * quatScale) + 0.5f) + 512) << 2) | ((ulong)((long)Math.Floor((valueABCD[idx++] * quatScale) + 0.5f) + 512) << (2 + bitsPerComponent)) | ((ulong)((long)Math.Floor((valueABCD[idx++] * quatScale) + 0.5f) + 512) << (2 + bitsPerComponent * 2)) | ((ulong)((long)Math.Floor((valueABCD[idx] * quatScale) + 0.5f) + 512) << (2 + bitsPerComponent * 3))
+                    , 1 + 2 + bitsPerComponent * 3);
+            }
+        }
+    }
+}
