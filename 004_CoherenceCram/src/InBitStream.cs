@@ -14,7 +14,7 @@ namespace Coherence.Cram
         {
             // The 53-bit field holds the value scaled by 2^53; multiplying by 2^-53 undoes the
             // scale in WriteDouble. For example, a field of 2^52 reads back as 0.5.
-            double scaledValue = ReadInt(53);
+            double scaledValue = ReadBits(53);
             double unscaledValue = scaledValue * 1.1102230246251565E-16;
             return unscaledValue;
         }
@@ -25,8 +25,8 @@ namespace Coherence.Cram
             // half-readers decode different layouts.
             var unrounded = scaleRangeEncoding ? HalfReadFloatSimple(meta) : HalfReadFloat(meta);
 
-            // The step between representable values is 1 / precision.
-            var multiple = 1f / meta.precision;
+            // The step between representable values is precision.
+            var multiple = meta.precision;
             // Half of the connection's default precision is added before flooring, so a value just
             // below a step boundary lands on that step instead of the one under it.
             var rounded = (int)MathF.Floor((unrounded + (meta.connectionDefaultPrecision * 0.5f)) / multiple) * multiple;
@@ -52,7 +52,10 @@ namespace Coherence.Cram
             Debug.Assert(bitsPerComponent is >= 0 and <= 9);
 
             Span<int> values = stackalloc int[4];
-            const float inverseQuatScale = 1.0F / 1024F;
+            // The offset centres each field; the scale undoes the writer's, which maps sqrt(0.5)
+            // to offset - 1.
+            var offset = 1 << (bitsPerComponent - 1);
+            var inverseQuatScale = MathF.Sqrt(0.5F) / (offset - 1);
             var mask = (1 << bitsPerComponent) - 1;
             // Layout from the low bits up: a 2-bit index of the largest component, then the packed
             // components, each bitsPerComponent wide.
@@ -64,13 +67,10 @@ namespace Coherence.Cram
             values[1] = bitBuffer & mask;
             bitBuffer = bitBuffer >> bitsPerComponent;
             values[2] = bitBuffer & mask;
-            bitBuffer = bitBuffer >> bitsPerComponent;
-            values[3] = bitBuffer & mask;
-            values[0] -= 512;
-            values[1] -= 512;
-            values[2] -= 512;
-            values[3] -= 512;
-            var sum = values[0] * values[0] * 0.5F + values[1] * values[1] * 0.5F + values[2] * values[2] * 0.5F + values[3] * values[3] * 0.5F;
+            values[0] -= offset;
+            values[1] -= offset;
+            values[2] -= offset;
+            var sum = (values[0] * values[0] + values[1] * values[1] + values[2] * values[2]) * inverseQuatScale * inverseQuatScale;
             // The omitted largest component is rebuilt from the unit-length rule.
             var value5 = MathF.Sqrt(1.0F - sum);
 

@@ -72,14 +72,6 @@ namespace Coherence.Cram
                     valueOfLargest = abs[i];
                 }
 
-                // A largest magnitude of about sqrt(0.5) writes an all-zero field of the same
-                // width.
-                if (valueOfLargest is >= 0.707f and <= 0.708f)
-                {
-                    WriteBits(0, 1 + 2 + bitsPerComponent * 3);
-                    return;
-                }
-
                 var components = new float[] { q.X, q.Y, q.Z, q.W };
                 // q and -q are the same rotation, so the sign is flipped to make the largest
                 // component positive. Its square root can then be recovered on read.
@@ -87,11 +79,19 @@ namespace Coherence.Cram
                 var valueABCD = new float[] { signed.X, signed.Y, signed.Z, signed.W };
 
                 // The non-largest components have magnitude at most sqrt(0.5), so this scale maps
-                // them to about ±724 before the +512 offset.
-                var quatScale = 1024f * MathF.Sqrt(0.5f);
-                var idx = 0;
-                WriteBits(((ulong)indexOfLargest & 3) | ((ulong)((long)Math.Floor((valueABCD[idx++] * quatScale) + 0.5f) + 512) << 2) | ((ulong)((long)Math.Floor((valueABCD[idx++] * quatScale) + 0.5f) + 512) << (2 + bitsPerComponent)) | ((ulong)((long)Math.Floor((valueABCD[idx++] * quatScale) + 0.5f) + 512) << (2 + bitsPerComponent * 2)) | ((ulong)((long)Math.Floor((valueABCD[idx] * quatScale) + 0.5f) + 512) << (2 + bitsPerComponent * 3))
-                    , 1 + 2 + bitsPerComponent * 3);
+                // them to at most ±(offset - 1) before the offset, which fits bitsPerComponent bits.
+                var offset = 1 << (bitsPerComponent - 1);
+                var quatScale = (offset - 1) / MathF.Sqrt(0.5f);
+                var bitBuffer = (ulong)indexOfLargest & 3;
+                var shift = 2;
+                for (var idx = 0; idx < 4; ++idx)
+                {
+                    if (idx == indexOfLargest) continue;
+                    bitBuffer |= (ulong)((long)Math.Floor((valueABCD[idx] * quatScale) + 0.5f) + offset) << shift;
+                    shift += bitsPerComponent;
+                }
+
+                WriteBits(bitBuffer, 2 + bitsPerComponent * 3);
             }
         }
     }
