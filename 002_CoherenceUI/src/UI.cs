@@ -1,3 +1,4 @@
+using System.Threading;
 using Coherence.Toolkit;
 using Coherence.Simulator;
 using UnityEngine;
@@ -14,5 +15,16 @@ namespace Coherence.UI
         public RoomsConnectDialog roomsConnectDialog;
         public WorldsConnectDialog worldsConnectDialog;
         public AutoSimulatorConnection autoReconnectSimulator;
+
+        public readonly Coherence.Log.Logger Log = Coherence.Log.Debug.CreateLogger<UI>();
+        public CancellationTokenSource tokenSource = new CancellationTokenSource();
+
+        /// <summary>Cancels what the dialogs and the reconnect loop started with tokenSource, and renews it.</summary>
+        public void CancelCancellableActions()
+        {
+            tokenSource.Cancel();
+            tokenSource.Dispose();
+            tokenSource = new CancellationTokenSource();
+        }
     }
 }
