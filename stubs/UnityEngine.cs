@@ -15,7 +15,7 @@ namespace UnityEngine
     public class Object
     {
         internal bool destroyed;
-        public string name;
+        public virtual string name { get; set; }
 
         private static bool IsNull(Object o) => o is null || o.destroyed;
 
@@ -147,7 +147,8 @@ namespace UnityEngine
 
         public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
 
-        public T GetComponentInChildren<T>() =>
+        /// <summary>The first T on this object or below it, among the active objects only.</summary>
+        public T GetComponentInChildren<T>() => !activeInHierarchy ? default :
             components.OfType<T>().Concat(transform.children.Select(c => c.gameObject.GetComponentInChildren<T>())).FirstOrDefault(c => c != null);
 
         public void SetActive(bool value)
@@ -180,6 +181,7 @@ namespace UnityEngine
     public class Component : Object
     {
         public GameObject gameObject { get; internal set; }
+        public override string name { get => gameObject.name; set => gameObject.name = value; }
         public Transform transform => gameObject.transform;
         public T GetComponent<T>() => gameObject.GetComponent<T>();
         public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>();
