@@ -147,9 +147,11 @@ namespace UnityEngine
 
         public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
 
-        /// <summary>The first T on this object or below it, among the active objects only.</summary>
-        public T GetComponentInChildren<T>() => !activeInHierarchy ? default :
-            components.OfType<T>().Concat(transform.children.Select(c => c.gameObject.GetComponentInChildren<T>())).FirstOrDefault(c => c != null);
+        public T GetComponentInChildren<T>() => GetComponentsInChildren<T>().FirstOrDefault();
+
+        /// <summary>Every T on this object and below it, among the active objects only.</summary>
+        public T[] GetComponentsInChildren<T>() => !activeInHierarchy ? new T[0] :
+            components.OfType<T>().Concat(transform.children.SelectMany(c => c.gameObject.GetComponentsInChildren<T>())).ToArray();
 
         public void SetActive(bool value)
         {
@@ -185,6 +187,7 @@ namespace UnityEngine
         public Transform transform => gameObject.transform;
         public T GetComponent<T>() => gameObject.GetComponent<T>();
         public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>();
+        public T[] GetComponentsInChildren<T>() => gameObject.GetComponentsInChildren<T>();
     }
 
     public class Transform : Component

@@ -41,7 +41,7 @@ namespace Coherence.UI
                     roomViews.Add(view);
                 }
 
-                SelectRoomView(roomViews.Find(view => view.RoomData.QualifiedName == selected));
+                SelectRoomView(selected == null ? null : roomViews.Find(view => view.RoomData.QualifiedName == selected));
             }
         }
 

@@ -181,7 +181,7 @@ namespace Coherence.UI
                 roomLoopTokenSource.Dispose();
             }
 
-            var rawToken = new CancellationTokenSource();
+            var rawToken = roomLoopTokenSource = new CancellationTokenSource();
 
             token = rawToken.Token;
 
