@@ -20,6 +20,7 @@ namespace Coherence.UI
         {
             base.Start();
             ShowLoading(@silent: false);
+            onWait?.Invoke();
             StartCoroutine(FindSimulator());
         }
 

@@ -83,6 +83,9 @@ namespace Coherence.Simulator
                             {
                                 Endpoint = endpointBeforeFetch.HasCustomCoordinator ? endpointBeforeFetch.coordinatorURL : endpointBeforeFetch.CloudRegion;
                             }
+
+                            shouldFetchEndpoint = false;
+                            connectTask = bridge.Connect(Endpoint);
                         }
                         else
                         {
