@@ -240,7 +240,6 @@ namespace Coherence.Runtime
 
     public record WorldData
     {
-        public string Name { get; set; }
         public string Region { get; set; }
     }
 

@@ -82,7 +82,6 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static void Log(object message) => Console.WriteLine(message);
         public static void LogWarning(object message, Object context = null) => Console.WriteLine($"Warning: {message}");
         public static void LogError(object message) => Console.WriteLine($"Error: {message}");
         public static void LogException(Exception exception) => Console.WriteLine($"Exception: {exception}");
@@ -138,7 +137,6 @@ namespace UnityEngine
         private static readonly Dictionary<string, string> strings = new Dictionary<string, string>();
         public static string GetString(string key, string defaultValue = "") => strings.TryGetValue(key, out var value) ? value : defaultValue;
         public static void SetString(string key, string value) => strings[key] = value;
-        public static bool HasKey(string key) => strings.ContainsKey(key);
         public static void Save() { }
         public static void DeleteAll() => strings.Clear();
     }

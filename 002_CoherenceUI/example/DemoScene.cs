@@ -60,7 +60,6 @@ public class DemoScene
         dialog.refreshRoomsButton = Widget<Button>(dialog.transform, "Refresh");
         dialog.regionDropdown = Widget<Dropdown>(dialog.transform, "Region");
         dialog.webOnly = new[] { dialog.regionDropdown.gameObject };
-        dialog.loadingPanel = new GameObject("Loading");
         ui.roomsConnectDialog = dialog;
         return Enable(dialog);
     }

@@ -17,8 +17,8 @@ public class WorldsAndReconnectTests
     public void WorldsDialog_ListsTheWorlds_ConnectsToTheChosenOne_AndRefetchesOnErrors()
     {
         var dialog = scene.AddWorldsDialog();
-        CloudService.worlds.Add(new WorldData { Name = "One", Region = "eu" });
-        CloudService.worlds.Add(new WorldData { Name = "Two", Region = "us" });
+        CloudService.worlds.Add(new WorldData { Region = "eu" });
+        CloudService.worlds.Add(new WorldData { Region = "us" });
         Engine.Frame();
         dialog.nameInput.text = "Ada";
         Assert.Equal("Ada", PlayerPrefs.GetString("playerName"));
@@ -31,7 +31,7 @@ public class WorldsAndReconnectTests
         Assert.Equal(EndpointData.AsRegion("us"), endpoint);
 
         CloudService.isUp = false;
-        CloudService.worlds.Add(new WorldData { Name = "Three", Region = "ap" });
+        CloudService.worlds.Add(new WorldData { Region = "ap" });
         dialog.connectButton.onClick.Invoke();
         Assert.Contains("ServerUnavailable - The service is down", dialog.statusText.text);
         Assert.Equal(new[] { "Default", "eu", "us", "ap" }, Options(dialog.worldsDropdown));

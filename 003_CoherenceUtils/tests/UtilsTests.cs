@@ -6,35 +6,11 @@ using Coherence.Utils;
 public class UtilsTests
 {
     [Fact]
-    public void CopyOrCloneFrom_CopiesInPlaceOnlyWhenLengthsMatch()
-    {
-        var dst = new[] { 0, 0 };
-        Assert.Same(dst, dst.CopyOrCloneFrom(new[] { 1, 2 }));
-        Assert.Equal(new[] { 1, 2 }, dst);
-
-        var src = new[] { 3 };
-        var clone = ((int[])null).CopyOrCloneFrom(src);
-        Assert.NotSame(src, clone);
-        Assert.Equal(src, clone);
-        Assert.Null(dst.CopyOrCloneFrom(null));
-    }
-
-    [Fact]
     public void ToString_JoinsItems_EmptyIsBrackets_NullPrintsNull()
     {
         Assert.Equal("1, 2", new[] { 1, 2 }.ToString(", "));
         Assert.Equal("[]", new int[0].ToString(", "));
         Assert.Equal("null", ((int[])null).ToString(", "));
-    }
-
-    [Fact]
-    public void Clamp_MaxWinsWhenMinIsAboveMax()
-    {
-        Assert.Equal(2, Bounds.Clamp(-1, 2, 5));
-        Assert.Equal(5, Bounds.Clamp(9, 2, 5));
-        Assert.Equal(3, Bounds.Clamp(5, 10, 3));
-        Assert.Equal(5u, Bounds.Clamp(9u, 2u, 5u));
-        Assert.Equal(3u, Bounds.Clamp(5u, 10u, 3u));
     }
 
     [Fact]

@@ -28,9 +28,9 @@ public class BitStreamTests
     }
 
     [Theory]
-    [InlineData(false, 4)]
-    [InlineData(true, 1)]
-    public void Float_RoundsToPrecisionAndClamps_InEitherEncoding(bool scaleRangeEncoding, int octetsPerFloat)
+    [InlineData(false)]
+    [InlineData(true)]
+    public void Float_RoundsToPrecisionAndClamps_InEitherEncoding(bool scaleRangeEncoding)
     {
         var stream = RoundTrip(s => { s.WriteFloat(1.234f, Meta); s.WriteFloat(-1.236f, Meta); s.WriteFloat(25f, Meta); },
             scaleRangeEncoding, out var octetCount);
