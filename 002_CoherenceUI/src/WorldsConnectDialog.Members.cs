@@ -40,13 +40,10 @@ namespace Coherence.UI
                     : EndpointData.AsRegion(worldsDropdown.options[worldsDropdown.value].text.ToLower());
                 await loadedBridge.Connect(endpoint);
             }
-            catch (ConnectionException exception) when (exception.Exception.TryTo(out _))
+            catch (ConnectionException exception)
             {
-                // The bridge reports its own connection errors; this one is the region lookup's.
-                PrintError(exception.Reason, exception);
-            }
-            catch (ConnectionException)
-            {
+                // The bridge reports its own connection errors; a failed region lookup is reported here.
+                if (exception.Exception.TryTo(out _)) PrintError(exception.Reason, exception);
             }
         }
     }
