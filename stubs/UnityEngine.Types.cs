@@ -213,6 +213,7 @@ namespace UnityEngine.Events
         private readonly List<UnityAction> listeners = new List<UnityAction>();
         public void AddListener(UnityAction call) => listeners.Add(call);
         public void RemoveListener(UnityAction call) => listeners.Remove(call);
+        public void RemoveAllListeners() => listeners.Clear();
         public void Invoke() => Engine.Run(() => listeners.ToList().ForEach(l => l()));
     }
 
@@ -282,14 +283,6 @@ namespace UnityEngine.UI
     public class Text : Graphic
     {
         public string text = "";
-
-        /// <summary>The layout of the text: one line for each of its lines.</summary>
-        public TextGenerator cachedTextGenerator => new TextGenerator { lineCount = text.TrimEnd('\n').Split('\n').Length - (text.Length == 0 ? 1 : 0) };
-    }
-
-    public class TextGenerator
-    {
-        public int lineCount { get; internal set; }
     }
 
     public class Button : MonoBehaviour

@@ -131,9 +131,9 @@ namespace Coherence.UI
                 return;
             }
 
-            // Drops the oldest line, up to and including its first newline, until the rendered
-            // line count fits logLength; this relies on the text generator's cached layout.
-            while (statusText.textComponent.cachedTextGenerator.lineCount > logLength)
+            // Drops the oldest line, up to and including its first newline, until the log's line
+            // count fits logLength.
+            while (statusText.text.Split('\n').Length - 1 > logLength)
             {
                 statusText.text = statusText.text.Remove(0, statusText.text.IndexOf('\n') + 1);
             }
