@@ -16,6 +16,8 @@ namespace Coherence.UI
         public Material material;
         public string formatString = "N3";
 
+        private Texture2D texture;
+
         public void SetData(List<float> data)
         {
             // Empty or null data leaves the previous labels and texture in place.
@@ -50,8 +52,13 @@ namespace Coherence.UI
             averageValue.text = average.ToString(formatString);
 
             // One pixel per sample in a single-row texture; point filtering keeps samples from
-            // blending.
-            Texture2D texture = new Texture2D(data.Count, 1);
+            // blending. The texture of the previous call is destroyed first.
+            if (texture != null)
+            {
+                Destroy(texture);
+            }
+
+            texture = new Texture2D(data.Count, 1);
             texture.wrapMode = TextureWrapMode.Clamp;
             texture.filterMode = FilterMode.Point;
 
@@ -65,7 +72,7 @@ namespace Coherence.UI
 
             texture.Apply();
 
-            // A new texture is created on every call and assigned to the shared material.
+            // The new texture replaces the destroyed one on the shared material.
             material.mainTexture = texture;
         }
     }

@@ -121,7 +121,7 @@ public class DialogTests
     }
 
     [Fact]
-    public void StatsObject_LabelsMinMaxAverage_AndDrawsOneRow_IgnoringEmptyData()
+    public void StatsObject_LabelsMinMaxAverage_AndDrawsOneRow_IgnoringEmptyData_DestroyingTheOldRow()
     {
         new DemoScene();
         var stats = new GameObject("Stats").AddComponent<StatsObject>();
@@ -139,5 +139,7 @@ public class DialogTests
 
         stats.SetData(new List<float>());
         Assert.Same(texture, stats.material.mainTexture);
+        stats.SetData(new List<float> { 1 });
+        Assert.True(texture == null);
     }
 }
