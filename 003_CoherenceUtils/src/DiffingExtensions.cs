@@ -79,7 +79,7 @@ namespace Coherence.Utils
             }
 
             var value = (a - b).LengthSquared();
-            return value > epsilonFloat;
+            return value > epsilonFloat * epsilonFloat;
         }
     }
 }

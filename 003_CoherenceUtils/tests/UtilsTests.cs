@@ -50,5 +50,6 @@ public class UtilsTests
         Assert.False(Quaternion.Identity.DiffersFrom(Quaternion.Identity, 0.1f));
         Assert.True(Quaternion.Identity.DiffersFrom(-Quaternion.Identity, 0.1f));
         Assert.True(Quaternion.Identity.DiffersFrom(new Quaternion(0.3f, 0, 0, 0.95f), 0.05f));
+        Assert.True(Quaternion.Identity.DiffersFrom(new Quaternion(0.2f, 0, 0, 0.98f), 0.1f));
     }
 }
