@@ -90,15 +90,17 @@ namespace Coherence.UI
 
             worldsDropdown.value = Mathf.FloorToInt((float) regionList.Count * Random.value);
 
-            async Task FetchWorlds(string region, CancellationToken token)
+            async Task<List<WorldData>> FetchWorlds(string region, CancellationToken token)
             {
                 long timeout = 10_000;
                 var longPollTask = await WorldsManager.Fetch(default, region, default, timeout, default);
-                availableWorlds = longPollTask.Value.World;
-                foreach(var world in availableWorlds)
+                var regionWorlds = longPollTask.Value.World;
+                foreach(var world in regionWorlds)
                 {
                     world.Region = region;
                 }
+
+                return regionWorlds;
             }
 
             async void FetchWorldsFromAllRegions()
@@ -116,7 +118,7 @@ namespace Coherence.UI
                     (region) => FetchWorlds(
                         region,
                         default));
-                await Task.WhenAll(tasks);
+                availableWorlds = (await Task.WhenAll(tasks)).SelectMany(regionWorlds => regionWorlds).ToList();
                 HideLoading();
                 AddStatusLog($"Found {availableWorlds.Count} worlds");
             }

@@ -38,18 +38,21 @@ public class WorldsAndReconnectTests
     }
 
     [Fact]
-    public void WorldsDialog_OnTheWeb_ListsRegions_HidesVariedConnection_AndCountsTheWorlds()
+    public void WorldsDialog_OnTheWeb_ListsRegions_HidesVariedConnection_AndCountsTheWorldsOfEveryRegion()
     {
         Application.platform = RuntimePlatform.WebGLPlayer;
         var dialog = scene.AddWorldsDialog();
-        CloudService.worlds.Add(new WorldData { Region = "default" });
         CloudService.worlds.Add(new WorldData { Region = "eu" });
+        CloudService.worlds.Add(new WorldData { Region = "us" });
         Engine.Frame();
         Assert.Equal(new[] { "Default" }, Options(dialog.worldsDropdown));
         Assert.False(dialog.withVariedConnection.activeSelf);
 
         dialog.refreshWorldsButton.onClick.Invoke();
-        Assert.EndsWith("Found 1 worlds\n", dialog.statusText.text);
+        Assert.EndsWith("Found 0 worlds\n", dialog.statusText.text);
+        dialog.RefreshWorlds();
+        dialog.refreshWorldsButton.onClick.Invoke();
+        Assert.EndsWith("Found 2 worlds\n", dialog.statusText.text);
     }
 
     [Fact]
