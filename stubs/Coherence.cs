@@ -27,10 +27,14 @@ namespace Coherence.Common
         public static bool holdRequests;
         private static readonly List<Action> held = new List<Action>();
 
+        /// <summary>The room requests made since Reset.</summary>
+        public static int requests;
+
         public static void Reset()
         {
             isUp = true;
             holdRequests = false;
+            requests = 0;
             regions.Clear();
             rooms.Clear();
             worlds.Clear();
@@ -53,6 +57,7 @@ namespace Coherence.Common
         internal static Task Request(Action answer, CancellationToken token)
         {
             var source = new TaskCompletionSource();
+            requests++;
             token.Register(() => source.TrySetCanceled(token));
             held.Add(() => { answer(); source.TrySetResult(); });
             if (!holdRequests) AnswerHeldRequests();

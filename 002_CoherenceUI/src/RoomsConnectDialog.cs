@@ -114,15 +114,17 @@ namespace Coherence.UI
 
             regionDropdown.value = Mathf.FloorToInt((float) regionList.Count * Random.value);
 
-            async Task FetchRooms(string region, CancellationToken token)
+            async Task<List<RoomData>> FetchRooms(string region, CancellationToken token)
             {
                 await rooms.Fetch(credentialsAsset: default, region, tag: default, token: token);
-                availableRooms = rooms.Response.Value.Room;
+                var regionRooms = rooms.Response.Value.Room;
                 lastRefreshTime = Time.unscaledTime;
-                foreach(var room in availableRooms)
+                foreach(var room in regionRooms)
                 {
                     room.Region = region;
                 }
+
+                return regionRooms;
             }
 
             async void FetchRoomsFromAllRegions()
@@ -140,7 +142,7 @@ namespace Coherence.UI
                     (region) => FetchRooms(
                         region,
                         roomLoopTokenSource.Token));
-                await Task.WhenAll(tasks);
+                availableRooms = (await Task.WhenAll(tasks)).SelectMany(regionRooms => regionRooms).ToList();
                 HideLoading();
             }
 
@@ -203,17 +205,22 @@ namespace Coherence.UI
                 }
 
                 var tasks = listOfRegions.Select(
-                    (region) => rooms.Fetch(
-                        rooms.Simulator.CredentialsAsset,
-                        region,
-                        default,
-                        roomLoopTokenSource.Token));
-                await Task.WhenAll(tasks);
+                    async (region) =>
+                    {
+                        await rooms.Fetch(
+                            rooms.Simulator.CredentialsAsset,
+                            region,
+                            default,
+                            roomLoopTokenSource.Token);
+                        return rooms.Response.Value.Room;
+                    });
+                availableRooms = (await Task.WhenAll(tasks)).SelectMany(regionRooms => regionRooms).ToList();
+                lastRefreshTime = Time.unscaledTime;
                 HideLoading();
             }
 
             #if UNITY_WEBGL
-            refreshRoomsButton.onClick.RemoveListener(FetchRoomsFromAllRegions);
+            refreshRoomsButton.onClick.RemoveAllListeners();
             refreshRoomsButton.onClick.AddListener(RefreshRooms);
             #endif
 
@@ -227,14 +234,14 @@ namespace Coherence.UI
                 regions[i] = dropDownOptions[i].text.ToLower();
             }
 
-            var containsAllRegions = platformRegions.All(x => regions.Contains(x));
+            var containsAllRegions = platformRegions.All(x => regions.Contains(x?.ToLower()));
 
             var shouldFetchAllRegions = Application.platform == RuntimePlatform.WebGLPlayer && !containsAllRegions;
 
 
             if (shouldFetchAllRegions)
             {
-                refreshRoomsButton.onClick.RemoveListener(RefreshRooms);
+                refreshRoomsButton.onClick.RemoveAllListeners();
                 refreshRoomsButton.onClick.AddListener(FetchRoomsFromAllRegions);
                 FetchRoomsFromAllRegions();
             }
@@ -370,7 +377,7 @@ namespace Coherence.UI
                     var endpoint = default(EndpointData);
 
                     #if UNITY_WEBGL
-                    bool hasSelectedRegion = regionDropdown.value > 0 && regionDropdown.value < regionDropdown.options.Count;
+                    bool hasSelectedRegion = regionDropdown.value >= 0 && regionDropdown.value < regionDropdown.options.Count;
                     if (hasSelectedRegion)
                     {
                         string region = regionDropdown.options[regionDropdown.value].text;

@@ -162,6 +162,27 @@ public class RoomsDialogTests
     }
 
     [Fact]
+    public void WebBuild_RefreshesEachListedRegion_WhenTheAddressNamesAnother_OneFetchAPerClick()
+    {
+        Application.platform = RuntimePlatform.WebGLPlayer;
+        Application.absoluteURL = "https://game.test/?region=eu";
+        Engine.Frames(60, 0.1f);
+        Assert.Equal(new[] { "A" }, Listed);
+
+        var requests = CloudService.requests;
+        dialog.refreshRoomsButton.onClick.Invoke();
+        var perClick = CloudService.requests - requests;
+        Engine.Frames(120, 0.1f);
+        requests = CloudService.requests;
+        dialog.refreshRoomsButton.onClick.Invoke();
+        Assert.Equal(perClick, CloudService.requests - requests);
+
+        Application.absoluteURL = "https://game.test/?region=Default";
+        Engine.Frames(60, 0.1f);
+        Assert.Equal(new[] { "A", "B" }, Listed);
+    }
+
+    [Fact]
     public void Destroy_CancelsTheRunningRoomRequests()
     {
         Engine.Frame();
