@@ -38,10 +38,9 @@ namespace Coherence.UI
                 simulatorHandle = Simulators.Find(loadedBridge.clientConnection.Simulator.CredentialsAsset.AssetPath);
             }
 
-            // When either Simulator or Rooms is null, pollRoomInfo is null and the WaitUntil below
-            // throws on IsCompleted.
+            // When either Simulator or Rooms is null, there is no room info to wait for.
             var pollRoomInfo = simulatorHandle.Result.Simulator?.Rooms?.Fetch(default, default, default);
-            yield return new WaitUntil(() => pollRoomInfo.IsCompleted);
+            yield return new WaitUntil(() => pollRoomInfo == null || pollRoomInfo.IsCompleted);
 
             var reservedSimulator = Simulators.ReserveSimulator(simulatorHandle.Result.Endpoint);
 
