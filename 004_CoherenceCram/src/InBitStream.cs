@@ -15,8 +15,7 @@ namespace Coherence.Cram
             // The 53-bit field holds the value scaled by 2^53; multiplying by 2^-53 undoes the
             // scale in WriteDouble. For example, a field of 2^52 reads back as 0.5.
             double scaledValue = ReadBits(53);
-            double unscaledValue = scaledValue * 1.1102230246251565E-16;
-            return unscaledValue;
+            return scaledValue * 1.1102230246251565E-16;
         }
 
         public float ReadFloat(in FloatMeta meta)
@@ -25,15 +24,13 @@ namespace Coherence.Cram
             // half-readers decode different layouts.
             var unrounded = scaleRangeEncoding ? HalfReadFloatSimple(meta) : HalfReadFloat(meta);
 
-            // The step between representable values is precision.
-            var multiple = meta.precision;
-            // Half of the connection's default precision is added before flooring, so a value just
-            // below a step boundary lands on that step instead of the one under it.
-            var rounded = (int)MathF.Floor((unrounded + (meta.connectionDefaultPrecision * 0.5f)) / multiple) * multiple;
+            // The step between representable values is precision. Half of the connection's default
+            // precision is added before flooring, so a value just below a step boundary lands on that
+            // step instead of the one under it.
+            var rounded = (int)MathF.Floor((unrounded + (meta.connectionDefaultPrecision * 0.5f)) / meta.precision) * meta.precision;
 
             // The clamp keeps the result inside [min, max] even when rounding steps past a bound.
-            var result = Math.Clamp(rounded, meta.min, meta.max);
-            return result;
+            return Math.Clamp(rounded, meta.min, meta.max);
         }
 
         /// <summary>
@@ -48,7 +45,7 @@ namespace Coherence.Cram
         public Quaternion ReadQuaternion(int bitsPerComponent)
         {
             // Stackalloc keeps this hot path free of heap allocations.
-            Span<float> quaterion = stackalloc float[4];
+            Span<float> quaternion = stackalloc float[4];
             Debug.Assert(bitsPerComponent is >= 0 and <= 9);
 
             Span<int> values = stackalloc int[4];
@@ -61,21 +58,21 @@ namespace Coherence.Cram
             // components, each bitsPerComponent wide.
             var bitBuffer = ReadInt(2 + bitsPerComponent * 3);
             var indexOfLargest = bitBuffer & 3;
-            bitBuffer = bitBuffer >> 2;
+            bitBuffer >>= 2;
             values[0] = bitBuffer & mask;
-            bitBuffer = bitBuffer >> bitsPerComponent;
+            bitBuffer >>= bitsPerComponent;
             values[1] = bitBuffer & mask;
-            bitBuffer = bitBuffer >> bitsPerComponent;
+            bitBuffer >>= bitsPerComponent;
             values[2] = bitBuffer & mask;
             values[0] -= offset;
             values[1] -= offset;
             values[2] -= offset;
             var sum = (values[0] * values[0] + values[1] * values[1] + values[2] * values[2]) * inverseQuatScale * inverseQuatScale;
             // The omitted largest component is rebuilt from the unit-length rule.
-            var value5 = MathF.Sqrt(1.0F - sum);
+            var valueOfLargest = MathF.Sqrt(1.0F - sum);
 
-            quaterion[indexOfLargest] = value5;
-            var quaternionIndex = 0;
+            quaternion[indexOfLargest] = valueOfLargest;
+            var valueIndex = 0;
 
             // The decoded values fill the three slots other than indexOfLargest, in ascending slot
             // order.
@@ -84,11 +81,11 @@ namespace Coherence.Cram
                 if (currentComponent == indexOfLargest)
                     continue;
 
-                quaterion[currentComponent] = inverseQuatScale * values[quaternionIndex];
-                ++quaternionIndex;
+                quaternion[currentComponent] = inverseQuatScale * values[valueIndex];
+                ++valueIndex;
             }
 
-            return new Quaternion(quaterion[0], quaterion[1], quaterion[2], quaterion[3]);
+            return new Quaternion(quaternion[0], quaternion[1], quaternion[2], quaternion[3]);
         }
     }
 }

@@ -15,8 +15,7 @@ namespace Coherence.Cram
             // lossless scale from double to int53
             double scaledValue = value * 9007199254740992.0;
             // The cast expects the scaled value to be non-negative and below 2^64.
-            UInt64 uscaledValue = (UInt64)scaledValue;
-            WriteInt(uscaledValue, 53);
+            WriteInt((ulong)scaledValue, 53);
         }
 
         public void WriteFloat(float value, in FloatMeta meta)
@@ -57,42 +56,40 @@ namespace Coherence.Cram
 
         public void WriteQuaternion(in Quaternion q, int bitsPerComponent)
         {
+            Debug.Assert(bitsPerComponent is >= 0 and <= 9);
+
+            var abs = new float[] { MathF.Abs(q.X), MathF.Abs(q.Y), MathF.Abs(q.Z), MathF.Abs(q.W) };
+            var indexOfLargest = 0;
+            var valueOfLargest = 0f;
+
+            for (var i = 0; i < 4; ++i)
             {
-                Debug.Assert(bitsPerComponent is >= 0 and <= 9);
-
-                var abs = new float[] { MathF.Abs(q.X), MathF.Abs(q.Y), MathF.Abs(q.Z), MathF.Abs(q.W) };
-                var indexOfLargest = 0;
-                var valueOfLargest = 0f;
-
-                for (var i = 0; i < 4; ++i)
-                {
-                    // The strict comparison keeps the earliest index when magnitudes tie.
-                    if (abs[i] <= valueOfLargest) continue;
-                    indexOfLargest = i;
-                    valueOfLargest = abs[i];
-                }
-
-                var components = new float[] { q.X, q.Y, q.Z, q.W };
-                // q and -q are the same rotation, so the sign is flipped to make the largest
-                // component positive. Its square root can then be recovered on read.
-                var signed = components[indexOfLargest] < 0 ? -q : q;
-                var valueABCD = new float[] { signed.X, signed.Y, signed.Z, signed.W };
-
-                // The non-largest components have magnitude at most sqrt(0.5), so this scale maps
-                // them to at most ±(offset - 1) before the offset, which fits bitsPerComponent bits.
-                var offset = 1 << (bitsPerComponent - 1);
-                var quatScale = (offset - 1) / MathF.Sqrt(0.5f);
-                var bitBuffer = (ulong)indexOfLargest & 3;
-                var shift = 2;
-                for (var idx = 0; idx < 4; ++idx)
-                {
-                    if (idx == indexOfLargest) continue;
-                    bitBuffer |= (ulong)((long)Math.Floor((valueABCD[idx] * quatScale) + 0.5f) + offset) << shift;
-                    shift += bitsPerComponent;
-                }
-
-                WriteBits(bitBuffer, 2 + bitsPerComponent * 3);
+                // The strict comparison keeps the earliest index when magnitudes tie.
+                if (abs[i] <= valueOfLargest) continue;
+                indexOfLargest = i;
+                valueOfLargest = abs[i];
             }
+
+            var components = new float[] { q.X, q.Y, q.Z, q.W };
+            // q and -q are the same rotation, so the sign is flipped to make the largest
+            // component positive. Its square root can then be recovered on read.
+            var signed = components[indexOfLargest] < 0 ? -q : q;
+            var signedComponents = new float[] { signed.X, signed.Y, signed.Z, signed.W };
+
+            // The non-largest components have magnitude at most sqrt(0.5), so this scale maps
+            // them to at most ±(offset - 1) before the offset, which fits bitsPerComponent bits.
+            var offset = 1 << (bitsPerComponent - 1);
+            var quatScale = (offset - 1) / MathF.Sqrt(0.5f);
+            var bitBuffer = (ulong)indexOfLargest & 3;
+            var shift = 2;
+            for (var idx = 0; idx < 4; ++idx)
+            {
+                if (idx == indexOfLargest) continue;
+                bitBuffer |= (ulong)((long)Math.Floor((signedComponents[idx] * quatScale) + 0.5f) + offset) << shift;
+                shift += bitsPerComponent;
+            }
+
+            WriteBits(bitBuffer, 2 + bitsPerComponent * 3);
         }
     }
 }
