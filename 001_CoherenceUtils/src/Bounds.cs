@@ -14,17 +14,17 @@ namespace Coherence.Utils
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public static int Clamp(int value, int min, int max)
         {
-            var tmp = value < min ? min : value;
+            var atLeastMin = value < min ? min : value;
 
-            return tmp <= max ? tmp : max;
+            return atLeastMin <= max ? atLeastMin : max;
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public static uint Clamp(uint value, uint min, uint max)
         {
-            var tmp = value < min ? min : value;
+            var atLeastMin = value < min ? min : value;
 
-            return tmp <= max ? tmp : max;
+            return atLeastMin <= max ? atLeastMin : max;
         }
 
         /// <summary>

@@ -8,7 +8,7 @@ namespace Coherence.Utils
         public static bool DiffersFrom(this string a, string b)
         {
             // Ordinal value equality. Two nulls are equal, and null differs from an empty string.
-            return !(a == b);
+            return a != b;
         }
 
         public static bool DiffersFrom(this byte[] a, byte[] b)

@@ -78,8 +78,7 @@ namespace Coherence.Utils
                 return true;
             }
 
-            var value = (a - b).LengthSquared();
-            return value > epsilonFloat * epsilonFloat;
+            return (a - b).LengthSquared() > epsilonFloat * epsilonFloat;
         }
     }
 }
