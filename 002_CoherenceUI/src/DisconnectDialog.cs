@@ -19,18 +19,16 @@ namespace Coherence.UI
         protected override void Start()
         {
             base.Start();
-            disconnectButton.onClick.AddListener(ButtonLogic);
+            disconnectButton.onClick.AddListener(Disconnect);
         }
 
         /// <summary>
         /// Does nothing while the bridge has no client connection; the dialog only hides after a
         /// disconnect has been requested.
         /// </summary>
-        void ButtonLogic()
+        void Disconnect()
         {
-            bool hasReferenceHeld = loadedBridge.clientConnection != null;
-
-            if (hasReferenceHeld)
+            if (loadedBridge.clientConnection != null)
             {
                 loadedBridge.clientConnection.Disconnect();
                 Hide();

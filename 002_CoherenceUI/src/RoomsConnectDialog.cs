@@ -12,7 +12,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using InvalidOperationException = System.InvalidOperationException;
 using Random = UnityEngine.Random;
 
 namespace Coherence.UI
@@ -112,7 +111,7 @@ namespace Coherence.UI
 
             regionDropdown.AddOptions(regionList);
 
-            regionDropdown.value = Mathf.FloorToInt((float) regionList.Count * Random.value);
+            regionDropdown.value = Mathf.FloorToInt(regionList.Count * Random.value);
 
             async Task<List<RoomData>> FetchRooms(string region, CancellationToken token)
             {
@@ -173,19 +172,14 @@ namespace Coherence.UI
 
         public void RefreshRooms()
         {
-            CancellationToken token;
-
-            var hasReferenceHeld = roomLoopTokenSource?.Token != null;
-
-            if (hasReferenceHeld)
+            if (roomLoopTokenSource != null)
             {
                 roomLoopTokenSource.Cancel();
                 roomLoopTokenSource.Dispose();
             }
 
-            var rawToken = roomLoopTokenSource = new CancellationTokenSource();
-
-            token = rawToken.Token;
+            roomLoopTokenSource = new CancellationTokenSource();
+            var token = roomLoopTokenSource.Token;
 
             async void PollRooms()
             {
@@ -255,7 +249,7 @@ namespace Coherence.UI
         {
             void InternalCreate() => CreateRoom(false);
 
-            var hasWorldsHandle = UnityEngine.SceneManagement.SceneManager.GetSceneByPath(monoBridge.clientConnection.Simulator.CredentialsAsset.AssetPath).handle != -1;
+            var hasWorldsHandle = SceneManager.GetSceneByPath(monoBridge.clientConnection.Simulator.CredentialsAsset.AssetPath).handle != -1;
             var currentHandle = monoBridge.simulatorHandle;
             var isWebBuild = Application.platform == RuntimePlatform.WebGLPlayer;
 
@@ -296,7 +290,7 @@ namespace Coherence.UI
         {
             void InternalCreate() => CreateRoom(true);
 
-            var hasWorldsHandle = UnityEngine.SceneManagement.SceneManager.GetSceneByPath(monoBridge.clientConnection.Simulator.CredentialsAsset.AssetPath).handle != -1;
+            var hasWorldsHandle = SceneManager.GetSceneByPath(monoBridge.clientConnection.Simulator.CredentialsAsset.AssetPath).handle != -1;
             var currentHandle = monoBridge.simulatorHandle;
             var isWebBuild = Application.platform == RuntimePlatform.WebGLPlayer;
 
@@ -454,8 +448,8 @@ namespace Coherence.UI
 
                         try
                         {
-                            bool is404Error = SelectedRoom.QualifiedName == default;
-                            if (is404Error)
+                            bool isRoomNotFound = SelectedRoom.QualifiedName == default;
+                            if (isRoomNotFound)
                             {
                                 string roomNotFoundReason = CloseReason.RoomNotFound.ToString();
                                 var exception = new ConnectionException(
@@ -489,7 +483,7 @@ namespace Coherence.UI
                 }
             }
 
-            var hasWorldsHandle = UnityEngine.SceneManagement.SceneManager.GetSceneByPath(monoBridge.clientConnection.Simulator.CredentialsAsset.AssetPath).handle != -1;
+            var hasWorldsHandle = SceneManager.GetSceneByPath(monoBridge.clientConnection.Simulator.CredentialsAsset.AssetPath).handle != -1;
             var isParty = monoBridge.clientConnection.Simulator is PartySimulatorConfig;
             var currentHandle = monoBridge.simulatorHandle;
             var isWebBuild = Application.platform == RuntimePlatform.WebGLPlayer;

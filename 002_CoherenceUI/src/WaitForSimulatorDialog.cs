@@ -19,7 +19,7 @@ namespace Coherence.UI
         protected override void Start()
         {
             base.Start();
-            ShowLoading(@silent: false);
+            ShowLoading(silent: false);
             onWait?.Invoke();
             StartCoroutine(FindSimulator());
         }

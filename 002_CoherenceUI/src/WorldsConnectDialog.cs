@@ -88,13 +88,13 @@ namespace Coherence.UI
 
             worldsDropdown.AddOptions(regionList);
 
-            worldsDropdown.value = Mathf.FloorToInt((float) regionList.Count * Random.value);
+            worldsDropdown.value = Mathf.FloorToInt(regionList.Count * Random.value);
 
             async Task<List<WorldData>> FetchWorlds(string region, CancellationToken token)
             {
                 long timeout = 10_000;
-                var longPollTask = await WorldsManager.Fetch(default, region, default, timeout, default);
-                var regionWorlds = longPollTask.Value.World;
+                var response = await WorldsManager.Fetch(default, region, default, timeout, default);
+                var regionWorlds = response.Value.World;
                 foreach(var world in regionWorlds)
                 {
                     world.Region = region;

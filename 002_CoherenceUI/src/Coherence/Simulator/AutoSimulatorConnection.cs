@@ -38,7 +38,7 @@ namespace Coherence.Simulator
                 {
                     // Reach out to Coherence Cloud to refetch endpoint
                     shouldFetchEndpoint = true;
-                    connectionAttempts = default;
+                    connectionAttempts = 0;
                 }
 
                 // One extra second of wait while validConnection is true.
