@@ -123,18 +123,18 @@ namespace Coherence.Simulator
                                     Endpoint = await EndpointData.AsAvailableRegion();
                                     await bridge.Connect(Endpoint);
                                 }
-                                catch (ConnectionException cex)
+                                catch (ConnectionException connectionException)
                                 {
                                     // Only failures from the region lookup call reload the scene;
                                     // all other connection errors are ignored here.
-                                    cex.Exception.GetValueOrDefault(out var srex);
+                                    connectionException.Exception.GetValueOrDefault(out var requestException);
 
-                                    if (srex == null)
+                                    if (requestException == null)
                                     {
                                         return;
                                     }
 
-                                    switch (srex.Result.Call)
+                                    switch (requestException.Result.Call)
                                     {
                                         case Exceptions.Call.GET_A_REGION:
                                             UI.loader.Reload();
